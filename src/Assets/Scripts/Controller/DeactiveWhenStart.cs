@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DeactiveWhenStart : MonoBehaviour
+{
+    private void Start()
+    {
+        gameObject.SetActive(false);
+    }
+}

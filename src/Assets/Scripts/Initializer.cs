@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class Initializer : MonoBehaviour
+{
+    void Awake()
+    {
+        SceneManager.LoadScene("CreativeGolf");
+    }
+
+
+}
