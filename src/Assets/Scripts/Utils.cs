@@ -7,8 +7,8 @@ using System.IO;
 using UnityEngine;
 using Velsalio.Services;
 using GSPro;
-using SQGConnector;
-using CGI_CSharpClient.CGI;
+using static Velsalio.Services.SQGConnector;
+using static CGI_CSharpClient.CGI;
 using Newtonsoft.Json;
 
 // 各プラグインからコールバックを受け取るインターフェース

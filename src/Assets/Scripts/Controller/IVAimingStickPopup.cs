@@ -60,13 +60,13 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
 
     bool _right;
     float _angle = 0;
-    private DRANOFENConnector _DRANOFENConnector;
+    private SQGConnector _DRANOFENConnector;
 
     Action _callback;
 
     private void Awake()
     {
-        _DRANOFENConnector = FindFirstObjectByType<DRANOFENConnector>();
+        _DRANOFENConnector = FindFirstObjectByType<SQGConnector>();
         if (_DRANOFENConnector)
         {
             _DRANOFENConnector.AddHandler(this);
@@ -280,7 +280,7 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
     {
     }
 
-    public void OnScanResult(DRANOFENConnector.LaunchMonitorType type, string addr, int addrLength, string name, int nameLength, int rssi)
+    public void OnScanResult(SQGConnector.LaunchMonitorType type, string addr, int addrLength, string name, int nameLength, int rssi)
     {
     }
 

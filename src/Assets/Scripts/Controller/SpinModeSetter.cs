@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class SpinModeSetter : MonoBehaviour
 {
     [SerializeField]
-    private DRANOFENConnector _DRANOFENConnector;
+    private SQGConnector _DRANOFENConnector;
     [SerializeField]
     private LogConsole _logger;
     [SerializeField]

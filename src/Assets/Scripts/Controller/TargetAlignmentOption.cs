@@ -6,7 +6,7 @@ using UnityEngine.UI;
 public class TargetAlignmentOption : MonoBehaviour
 {
     [SerializeField]
-    DRANOFENConnector _DRANOFENConnector;
+    SQGConnector _DRANOFENConnector;
     [SerializeField]
     GSProManager _GSProManager;
     [Space]
@@ -34,7 +34,7 @@ public class TargetAlignmentOption : MonoBehaviour
             _targetAlignmnetText.enabled = true;
             return;
         }
-        if (_GSProManager.ConnectedLaunchMonitorType == DRANOFENConnector.LaunchMonitorType.Omni)
+        if (_GSProManager.ConnectedLaunchMonitorType == SQGConnector.LaunchMonitorType.Omni)
         {
             _targetAlignmnetText.text = "Place the aiming stick in front of the launch  monitor.";
             _targetAlignmnetText.color = Color.blue;

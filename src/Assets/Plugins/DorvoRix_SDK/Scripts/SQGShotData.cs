@@ -1,3 +1,5 @@
+using BallData = GSPro.BalllData;
+
 namespace Velsalio
 {
     public class ClubData

@@ -1,0 +1,7 @@
+namespace Velsalio
+{
+    public class SQGMessage
+    {
+        public string Command { get; set; }
+    }
+}
