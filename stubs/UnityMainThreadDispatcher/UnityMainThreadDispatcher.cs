@@ -23,11 +23,6 @@ public class UnityMainThreadDispatcher : MonoBehaviour
         _instance = this;
     }
 
-    void OnDestroy()
-    {
-        _instance = null;
-    }
-
     public void Enqueue(Action action)
     {
         lock (_actions)

@@ -20,6 +20,8 @@ public class SpinModeSetter : MonoBehaviour
     private Toggle _advancedToggle;
     [SerializeField]
     private TMP_Text _descriptionText;
+    [SerializeField]
+    private string _configURL = "https://api.device-config.example/v1/config";
 
     private string _advancedImageURL;
     private Texture _advancedTexture;
@@ -63,7 +65,7 @@ public class SpinModeSetter : MonoBehaviour
 
     private IEnumerator Start()
     {
-        var configPath = "https://api.device-config.example/v1/config";
+        var configPath = _configURL;
         using (UnityWebRequest webRequest = UnityWebRequest.Get(configPath))
         {
             yield return webRequest.SendWebRequest();

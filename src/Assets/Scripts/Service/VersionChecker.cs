@@ -16,6 +16,7 @@ namespace Velsalio.Services
     {
         [SerializeField] private TMP_Text _versionText = null;
         [SerializeField] private Button _versionButton = null;
+        [SerializeField] private string _configURL = "https://cdn.example/GSPro/connector-config.json";
 
         private string _storeURL = "https://www.store.example";
         private string _installerURL = string.Empty;
@@ -30,7 +31,7 @@ namespace Velsalio.Services
         {
             string clientVersion = GetClientVersion();
             string serverVersion = string.Empty;
-            string url = "https://cdn.example/GSPro/connector-config.json";
+            string url = _configURL;
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(url))
             {

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Builds a scene of the host on a fresh player, with a device file for the plugin stand-in, and
+/// plays the peers: the device's writes come from the plugin's standard output.
+/// </summary>
+public abstract class SceneTest : IDisposable
+{
+    public const string Notify = "notify 86602102-6b7e-439a-bdd1-489a3213e9bb ";
+    public const string Firmware = "read 86602003-6b7e-439a-bdd1-489a3213e9bb ";
+    public const string Home = "scan AA:BB:CC:DD:EE:01 DorvoRix-Home 4452 -60";
+    // A current device: firmware, OS version 1.5 answered.
+    public static readonly string[] Current = { Home, Firmware + "{\"launcher\":\"1.0.1\",\"mmi\":\"1.4.0\",\"lm\":\"1.5.8\"}", "wait 1192", Notify + "1110000105" };
+
+    static readonly StringWriter log = new StringWriter();
+    static readonly string writesFile = Path.GetTempFileName();
+    static readonly FileStream writesStream;
+
+    [DllImport("libc")]
+    static extern int dup2(int oldfd, int newfd);
+
+    static SceneTest()
+    {
+        Console.SetError(TextWriter.Synchronized(log));
+        writesStream = new FileStream(writesFile, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+        dup2((int)writesStream.SafeFileHandle.DangerousGetHandle(), 1);
+        Scenes.Register();
+    }
+
+    protected readonly string Dir = Path.Combine(Path.GetTempPath(), "connector-test-" + Guid.NewGuid().ToString("N"));
+    readonly int logStart, writesStart;
+
+    protected SceneTest()
+    {
+        EnginePlayer.Reset();
+        ResetStatics();
+        EnginePlayer.DataPath = Dir;
+        Application.version = Program.Version;
+        foreach (var variable in new[] { "DORVORIX_DEVICE", Scenes.VersionConfigVariable, Scenes.SpinConfigVariable })
+            Environment.SetEnvironmentVariable(variable, null);
+        logStart = log.ToString().Length;
+        writesStart = AllWrites().Count;
+    }
+
+    public virtual void Dispose() => EnginePlayer.Quit();
+
+    /// <summary>Puts the scripts' static state back as at start, as a new Unity player has it.</summary>
+    static void ResetStatics()
+    {
+        var types = typeof(GSProManager).Assembly.GetTypes().Concat(new[] { typeof(SingletonMonoBehaviour<Velsalio.Services.SocketManager>), typeof(SingletonMonoBehaviour<ResolutionScaler>) });
+        foreach (var type in types.Where(t => !t.ContainsGenericParameters))
+        {
+            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral))
+                field.SetValue(null, null);
+            type.TypeInitializer?.Invoke(null, null);
+        }
+    }
+
+    protected void Device(params string[] lines)
+    {
+        var path = Path.Combine(Dir, "device.txt");
+        Directory.CreateDirectory(Dir);
+        File.WriteAllLines(path, lines);
+        Environment.SetEnvironmentVariable("DORVORIX_DEVICE", path);
+    }
+
+    protected void Load(string scene) => EnginePlayer.LoadScene(scene);
+
+    protected static bool Until(Func<bool> condition, double seconds = 10) => EnginePlayer.RunUntil(condition, seconds);
+
+    protected static void Wait(double seconds) => EnginePlayer.RunUntil(() => false, seconds);
+
+    protected static string Do(string command) => EnginePlayer.Command(command);
+
+    protected static string Text(string name) => EnginePlayer.Find<TMP_Text>(name)?.text;
+
+    protected static string Screen => EnginePlayer.Screen();
+
+    protected string Log => log.ToString().Substring(logStart);
+
+    static List<string> AllWrites()
+    {
+        using (var reader = new StreamReader(new FileStream(writesFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            return reader.ReadToEnd().Split('\n').Where(l => l.StartsWith("write ")).Select(l => l.Split(' ')[2].Trim()).ToList();
+    }
+
+    /// <summary>The bytes that the device received in this test, as hex.</summary>
+    protected List<string> Writes => AllWrites().Skip(writesStart).ToList();
+
+    /// <summary>Scans, connects to the first monitor found and waits until the screen says so.</summary>
+    protected void ConnectMonitor()
+    {
+        Do("click ScanButton");
+        Assert.True(Until(() => Text("DeviceDropdownLabel") != ""));
+        Do("click ConnectButton");
+        Assert.True(Until(() => Text("LogText").Contains("Connected bluetooth")));
+    }
+
+    /// <summary>A simulator on this machine: a TCP listener that keeps what it receives.</summary>
+    protected sealed class Peer : IDisposable
+    {
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly StringBuilder received = new StringBuilder();
+        TcpClient client;
+
+        public Peer()
+        {
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    client = listener.AcceptTcpClient();
+                    var buffer = new byte[4096];
+                    int n;
+                    while ((n = client.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+                        lock (received) received.Append(Encoding.UTF8.GetString(buffer, 0, n));
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+        public string Received { get { lock (received) return received.ToString(); } }
+
+        /// <summary>GSPro's messages so far: JSON objects one after another.</summary>
+        public List<JObject> Messages
+        {
+            get
+            {
+                var reader = new JsonTextReader(new StringReader(Received)) { SupportMultipleContent = true };
+                var messages = new List<JObject>();
+                while (reader.Read()) messages.Add(JObject.Load(reader));
+                return messages;
+            }
+        }
+
+        public void Send(string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            client.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        public void Dispose()
+        {
+            client?.Close();
+            listener.Stop();
+        }
+    }
+}
