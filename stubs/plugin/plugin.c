@@ -16,6 +16,7 @@
 #include <string.h>
 #include <strings.h>
 #include <time.h>
+#include <unistd.h>
 
 typedef void (*scan_handler)(const uint16_t *addr, int addrLength,
                              const uint16_t *name, int nameLength,
@@ -293,9 +294,11 @@ int _connect(const uint16_t *addr, int addrLength)
     return 0;
 }
 
+/* Like a real link, the disconnection takes a moment to complete. */
 int _disconnect(void)
 {
     stop_script();
+    usleep(200 * 1000);
     report_state(0);
     return 0;
 }

@@ -101,6 +101,18 @@ public abstract class SceneTest : IDisposable
     /// <summary>The bytes that the device received in this test, as hex.</summary>
     protected List<string> Writes => AllWrites().Skip(writesStart).ToList();
 
+    protected static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>Whether the device received a command matching the pattern (hex, . for any digit).</summary>
+    protected bool Wrote(string pattern) => Writes.Any(w => System.Text.RegularExpressions.Regex.IsMatch(w, "^" + pattern));
+
     /// <summary>Scans, connects to the first monitor found and waits until the screen says so.</summary>
     protected void ConnectMonitor()
     {
@@ -113,12 +125,13 @@ public abstract class SceneTest : IDisposable
     /// <summary>A simulator on this machine: a TCP listener that keeps what it receives.</summary>
     protected sealed class Peer : IDisposable
     {
-        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly TcpListener listener;
         readonly StringBuilder received = new StringBuilder();
         TcpClient client;
 
-        public Peer()
+        public Peer(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             new Thread(() =>
             {
