@@ -23,7 +23,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> pendingAwake = new List<MonoBehaviour>();
         static readonly List<GameObject> pendingDestroy = new List<GameObject>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        static readonly MainThreadContext context = new MainThreadContext();
+        static MainThreadContext context = new MainThreadContext();
         static readonly ConcurrentQueue<string> typed = new ConcurrentQueue<string>();
         static Stopwatch clock = Stopwatch.StartNew();
         static int loading;
@@ -218,7 +218,7 @@ namespace UnityEngine
             pendingAwake.Clear();
             pendingDestroy.Clear();
             while (typed.TryDequeue(out _)) { }
-            context.Run();
+            context = new MainThreadContext();
             PlayerPrefs.Reload();
             sceneToLoad = null;
             quitRequested = HasQuit = false;

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class GSProTests : SceneTest
+public partial class GSProTests : SceneTest
 {
     Peer gspro;
 

@@ -26,6 +26,18 @@ public abstract class SceneTest : IDisposable
     // A current device: firmware, OS version 1.5 answered.
     public static readonly string[] Current = { Home, Firmware + "{\"launcher\":\"1.0.1\",\"mmi\":\"1.4.0\",\"lm\":\"1.5.8\"}", "wait 1192", Notify + "1110000105" };
 
+    // Device messages, as hex (shared/DESIGN.md section 3).
+    static string I16(float value) => Hex(BitConverter.GetBytes((short)Math.Round(value)));
+    static string I32(float value) => Hex(BitConverter.GetBytes((int)Math.Round(value)));
+    static string Hex(byte[] bytes) => BitConverter.ToString(bytes).Replace("-", "");
+    public static string Ready(int state, int ballFound) => Notify + $"110100{state:X2}{ballFound:X2}" + new string('0', 24);
+    public static string Shot(int flags, float speed, float launch, float direction, float spin, float axis, float back, float side) =>
+        Notify + $"1102{flags:X2}" + I16(speed * 100) + I16(launch * 100) + I16(direction * 100) + I16(spin) + I16(axis * 100) + I16(back) + I16(side);
+    public static string Club(params float[] values) => Notify + "110700" + string.Concat(values.Select(v => I16(v * 100)));
+    public static string State(int id, int status, int sel, int num, int handed, int sensor) => Notify + $"1103{id:X2}{status:X2}00{sel:X2}{num:X2}{handed:X2}{sensor:X2}";
+    public static string Stick(int status, float angle) => Notify + $"110400{status:X2}00" + I32(angle * 100) + I32(0) + I32(0) + I32(0);
+    public static string Battery(int level, int flags) => Notify + $"91{level:X2}{flags:X2}";
+
     static readonly StringWriter log = new StringWriter();
     static readonly string writesFile = Path.GetTempFileName();
     static readonly FileStream writesStream;
@@ -80,6 +92,15 @@ public abstract class SceneTest : IDisposable
 
     protected void Load(string scene) => EnginePlayer.LoadScene(scene);
 
+    /// <summary>Quits and starts the scene again, with the settings kept.</summary>
+    protected static void Restart(string scene)
+    {
+        EnginePlayer.Reset();
+        ResetStatics();
+        EnginePlayer.LoadScene(scene);
+        Wait(0.5);
+    }
+
     protected static bool Until(Func<bool> condition, double seconds = 10) => EnginePlayer.RunUntil(condition, seconds);
 
     protected static void Wait(double seconds) => EnginePlayer.RunUntil(() => false, seconds);
@@ -122,6 +143,39 @@ public abstract class SceneTest : IDisposable
         Assert.True(Until(() => Text("LogText").Contains("Connected bluetooth")));
     }
 
+    /// <summary>A web server on this machine: answers each path with its body, else 404.</summary>
+    protected sealed class WebServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+
+        public WebServer(Dictionary<string, byte[]> files)
+        {
+            Url = $"http://127.0.0.1:{FreePort()}/";
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        if (files.TryGetValue(context.Request.Url.AbsolutePath, out var body))
+                            context.Response.OutputStream.Write(body, 0, body.Length);
+                        else
+                            context.Response.StatusCode = 404;
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        public string Url { get; }
+
+        public void Dispose() => listener.Close();
+    }
+
     /// <summary>A simulator on this machine: a TCP listener that keeps what it receives.</summary>
     protected sealed class Peer : IDisposable
     {
@@ -158,7 +212,11 @@ public abstract class SceneTest : IDisposable
             {
                 var reader = new JsonTextReader(new StringReader(Received)) { SupportMultipleContent = true };
                 var messages = new List<JObject>();
-                while (reader.Read()) messages.Add(JObject.Load(reader));
+                try
+                {
+                    while (reader.Read()) messages.Add(JObject.Load(reader));
+                }
+                catch (JsonReaderException) { } // the last one is still arriving
                 return messages;
             }
         }

@@ -358,7 +358,7 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
         }
 
         Debug.Log(string.Format("OnShotData[{0}]::{1}, {2}, {3}, {4}, {5}, {6}, {7}", m_ShotData.ShotNumber, speed, angle, dir, srate, saxis, sback, sside));
-        m_GSProConnector.SendMessage(m_ShotData);
+        new GSProShotMessage(m_GSProConnector, m_ShotData.BallData, m_ShotData.ShotNumber).Send();
 
         m_HasPlayedReadyEffect = false;
         m_IsSendingShotDataSuccess = false;
