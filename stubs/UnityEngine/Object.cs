@@ -36,10 +36,10 @@ namespace UnityEngine
         internal Func<GameObject> builder;
         public Transform transform { get; }
 
-        public GameObject(string name, bool rect = true)
+        public GameObject(string name)
         {
             this.name = name;
-            transform = rect ? new RectTransform() : new Transform();
+            transform = new RectTransform();
             transform.gameObject = this;
             components.Add(transform);
             EnginePlayer.Objects.Add(this);
