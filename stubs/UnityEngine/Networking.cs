@@ -70,7 +70,7 @@ namespace UnityEngine.Networking
 
     public class DownloadHandler
     {
-        public byte[] data { get; private set; }
+        byte[] data;
         public string text => data == null ? null : Encoding.UTF8.GetString(data);
         internal virtual void Receive(byte[] body, string url) => data = body;
     }

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void Invoke() { foreach (var call in calls.ToList()) call(); }
     }
 
@@ -23,7 +22,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
         public void Invoke(T0 arg0) { foreach (var call in calls.ToList()) call(arg0); }
     }
 }
@@ -60,10 +58,10 @@ namespace UnityEngine.UI
         public UnityEvent onClick { get; } = new UnityEvent();
     }
 
+    /// <summary>One toggle of the group is on; as in Unity, turning it off alone does nothing.</summary>
     public class ToggleGroup : Behaviour
     {
         internal readonly List<Toggle> toggles = new List<Toggle>();
-        public bool allowSwitchOff { get; set; }
     }
 
     public class Toggle : Behaviour
@@ -84,7 +82,7 @@ namespace UnityEngine.UI
             set
             {
                 if (isOn_ == value) return;
-                if (!value && group_ != null && !group_.allowSwitchOff && !group_.toggles.Any(t => t != this && t.isOn)) return;
+                if (!value && group_ != null && !group_.toggles.Any(t => t != this && t.isOn)) return;
                 isOn_ = value;
                 if (value && group_ != null)
                     foreach (var other in group_.toggles.Where(t => t != this)) other.isOn = false;
