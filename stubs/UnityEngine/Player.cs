@@ -318,11 +318,13 @@ namespace UnityEngine
             }
         }
 
-        static string Name(Color c)
+        static readonly Dictionary<Color, string> colorNames = new Dictionary<Color, string>
         {
-            var names = new Dictionary<Color, string> { { Color.red, "red" }, { Color.green, "green" }, { Color.blue, "blue" }, { Color.black, "black" }, { Color.white, "white" } };
-            return names.TryGetValue(c, out var n) ? n : "#" + string.Concat(new[] { c.r, c.g, c.b, c.a }.Select(v => Mathf.RoundToInt(v * 255).ToString("X2")));
-        }
+            { Color.red, "red" }, { Color.green, "green" }, { Color.blue, "blue" }, { Color.black, "black" }, { Color.white, "white" },
+        };
+
+        static string Name(Color c) =>
+            colorNames.TryGetValue(c, out var n) ? n : "#" + string.Concat(new[] { c.r, c.g, c.b, c.a }.Select(v => Mathf.RoundToInt(v * 255).ToString("X2")));
 
         class MainThreadContext : SynchronizationContext
         {

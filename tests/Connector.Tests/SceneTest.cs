@@ -68,7 +68,11 @@ public abstract class SceneTest : IDisposable
         writesStart = AllWrites().Count;
     }
 
-    public virtual void Dispose() => EnginePlayer.Quit();
+    public virtual void Dispose()
+    {
+        EnginePlayer.Quit();
+        if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
+    }
 
     /// <summary>Puts the scripts' static state back as at start, as a new Unity player has it.</summary>
     static void ResetStatics()
