@@ -332,19 +332,23 @@ public partial class GSProTests
         Assert.Contains("PortField: input \"921\"", Screen);
     }
 
+    /// <summary>The GSPro scene with the version check reading this JSON from a server on this machine.</summary>
+    WebServer LoadWithVersionConfig(string json)
+    {
+        var config = new WebServer(new Dictionary<string, byte[]> { ["/config.json"] = Encoding.UTF8.GetBytes(json) });
+        Environment.SetEnvironmentVariable(Scenes.VersionConfigVariable, config.Url + "config.json");
+        Device();
+        Load("GSPro");
+        Assert.True(Until(() => Text("VersionText") != ""));
+        return config;
+    }
+
     [Fact]
     public void NewerVersionOffersTheInstaller()
     {
         using (var server = new WebServer(new Dictionary<string, byte[]> { ["/setup.exe"] = Encoding.UTF8.GetBytes("installer") }))
-        using (var config = new WebServer(new Dictionary<string, byte[]>
+        using (LoadWithVersionConfig("{\"CGConnectorVersion\":\"1.0.10\",\"CGConnectorInstallerURL\":\"" + server.Url + "setup.exe\"}"))
         {
-            ["/config.json"] = Encoding.UTF8.GetBytes("{\"CGConnectorVersion\":\"1.0.10\",\"CGConnectorInstallerURL\":\"" + server.Url + "setup.exe\"}"),
-        }))
-        {
-            Environment.SetEnvironmentVariable(Scenes.VersionConfigVariable, config.Url + "config.json");
-            Device();
-            Load("GSPro");
-            Assert.True(Until(() => Text("VersionText") != ""));
             Assert.Contains("VersionText: text \"The new version available!!   v1.0.0\" blue", Screen);
             Assert.Equal("", Do("click VersionButton"));
             Assert.True(Until(() => Log.Contains("인스톨러 실행 중 오류 발생")));
@@ -355,12 +359,8 @@ public partial class GSProTests
     [Fact]
     public void VersionWithoutInstallerOpensTheStorePage()
     {
-        using (var config = new WebServer(new Dictionary<string, byte[]> { ["/config.json"] = Encoding.UTF8.GetBytes("{\"CGConnectorVersion\":\"2.0\"}") }))
+        using (LoadWithVersionConfig("{\"CGConnectorVersion\":\"2.0\"}"))
         {
-            Environment.SetEnvironmentVariable(Scenes.VersionConfigVariable, config.Url + "config.json");
-            Device();
-            Load("GSPro");
-            Assert.True(Until(() => Text("VersionText") != ""));
             Do("click VersionButton");
             Assert.Contains("Application.OpenURL: https://www.store.example", Log);
         }
@@ -375,12 +375,8 @@ public partial class GSProTests
     [Fact]
     public void SameVersionIsShownPlain()
     {
-        using (var config = new WebServer(new Dictionary<string, byte[]> { ["/config.json"] = Encoding.UTF8.GetBytes("{\"CGConnectorVersion\":\"1.0.0\"}") }))
+        using (LoadWithVersionConfig("{\"CGConnectorVersion\":\"1.0.0\"}"))
         {
-            Environment.SetEnvironmentVariable(Scenes.VersionConfigVariable, config.Url + "config.json");
-            Device();
-            Load("GSPro");
-            Assert.True(Until(() => Text("VersionText") != ""));
             Assert.Contains("VersionText: text \"v1.0.0\" black", Screen);
             Assert.Contains("VersionButton: button disabled", Screen);
         }
