@@ -121,13 +121,16 @@ public partial class GSProTests
     {
         StartWithGSPro();
         Manager.OnShotData(40, 10, 0, 3000, 0, 3000, 0, true, true, true, true, true);
-        int Sent() => gspro.Messages.Count(m => (int)m["ShotNumber"] == 2 && !Option(m, "IsHeartBeat"));
-        Assert.True(Until(() => Sent() == 3, 2));
+        Manager.OnShotData(20, 10, 0, 3000, 0, 3000, 0, true, true, true, true, true);
+        List<JObject> Shots(int number) => gspro.Messages.Where(m => (int)m["ShotNumber"] == number && !Option(m, "IsHeartBeat")).ToList();
+        int Sent() => Shots(2).Count + Shots(3).Count;
+        Assert.True(Until(() => Shots(2).Count >= 3 && Shots(3).Count >= 3, 2));
         gspro.Send("{\"Code\":200,\"Message\":\"Ball Data received\"}");
         Wait(0.6);
         var acknowledged = Sent();
         Wait(1);
         Assert.Equal(acknowledged, Sent());
+        Assert.All(Shots(2), m => Assert.Equal(40 * 2.23694, (double)m["BallData"]["Speed"], 1));
         Assert.Contains("Couldn't get a ack message from GSPro", Log);
     }
 

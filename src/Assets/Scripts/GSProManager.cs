@@ -337,6 +337,7 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
         bool isValidSpeed, bool isValidSpinRate, bool isValidSpinAxis, bool isValidBackSpin, bool isValidSideSpin)
     {
         m_ShotData.ShotNumber = ++m_ShotNumber;
+        m_ShotData.BallData = new GSPro.BalllData();
 
         if (m_ShotData.BallData != null)
         {

@@ -90,7 +90,7 @@ public class GSProConnector : MonoBehaviour, ISocketMessageHandler
                     case 200:
                         if (m_Handlers != null)
                         {
-                            for (int i = 0; i < m_Handlers.Count; i++)
+                            for (int i = m_Handlers.Count - 1; i >= 0; i--)
                             {
                                 m_Handlers[i].OnResponseMessage(200, responseData.Message);
                             }
