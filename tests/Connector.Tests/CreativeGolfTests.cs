@@ -74,7 +74,7 @@ public class CreativeGolfTests : SceneTest
         var line = ShotEnvironment(2, false);
         creativeGolf.Send(line.Substring(0, 20));
         Wait(0.3);
-        creativeGolf.Send(line.Substring(20) + "@@not base64@@\n" + ShotEnvironment(1, true));
+        creativeGolf.Send(line.Substring(20) + "@@not base64@@\n" + Encode("{\"AUTH\":{\"Result\":\"OK\"}}") + Encode("not json") + ShotEnvironment(1, true));
         Assert.True(Until(() => Wrote("1182..010400")));
         Assert.True(Wrote("1182..030701"));
         Assert.True(Until(() => Writes.Count(w => Regex.IsMatch(w, "^1181..01")) == 2));

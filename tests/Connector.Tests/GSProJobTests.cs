@@ -132,6 +132,15 @@ public partial class GSProTests
         Assert.Equal(acknowledged, Sent());
         Assert.All(Shots(2), m => Assert.Equal(40 * 2.23694, (double)m["BallData"]["Speed"], 1));
         Assert.Contains("Couldn't get a ack message from GSPro", Log);
+        // A shot still waiting is no longer sent once GSPro has gone.
+        Manager.OnShotData(30, 10, 0, 3000, 0, 3000, 0, true, true, true, true, true);
+        gspro.Dispose();
+        Assert.True(Until(() => Text("LogText").Contains("Disconnected from GSPro")));
+        Wait(0.5);
+        int Retries() => Regex.Matches(Log, "Couldn't get a ack").Count;
+        var retries = Retries();
+        Wait(1);
+        Assert.Equal(retries, Retries());
     }
 
     [Fact]
@@ -172,7 +181,7 @@ public partial class GSProTests
         gspro.Send("{\"Code\":202}");
         Assert.False(Until(() => Wrote("1181"), 1.2));
         Assert.True(Until(() => Wrote("1181..0110"), 2));
-        gspro.Send("{\"Code\":203}");
+        gspro.Send("{\"Code\":200,\"Message\":\"Ball Data received\"}{\"Code\":203}");
         Assert.True(Until(() => Wrote("1181..00")));
     }
 

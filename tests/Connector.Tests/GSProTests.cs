@@ -137,5 +137,10 @@ public partial class GSProTests : SceneTest
         Assert.Equal("DorvoRix", (string)status["DeviceID"]);
         Assert.Equal("Yards", (string)status["Units"]);
         Assert.True((bool)status["ShotDataOptions"]["ContainsBallData"]);
+        // GSPro closing the connection shows it disconnected.
+        gspro.Dispose();
+        Assert.True(Until(() => Text("LogText").Contains("Disconnected from GSPro")));
+        Assert.Contains("GSProCircle: image red", Screen);
+        Assert.NotNull(EnginePlayer.Find<Button>("GSProConnectButton"));
     }
 }

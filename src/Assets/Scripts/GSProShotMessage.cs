@@ -58,6 +58,12 @@ public class GSProShotMessage : IGSProMessageHandler
 
     public void OnTCPCOnnectionStateChanged(bool isConnected)
     {
+        // Sending stopped while disconnected; it goes on once connected again.
+        if (isConnected && m_CanlleationToken.IsCancellationRequested)
+        {
+            m_CanlleationToken = new CancellationTokenSource();
+            Send();
+        }
     }
 
     public void Send()
@@ -65,9 +71,12 @@ public class GSProShotMessage : IGSProMessageHandler
         if(m_GSProConnector != null && m_GSProConnector.IsConnected)
         {
             m_GSProConnector.SendMessage(m_ShotData);
+            WaitForResponse(m_CanlleationToken.Token);
         }
-
-        WaitForResponse(m_CanlleationToken.Token);
+        else
+        {
+            m_CanlleationToken.Cancel();
+        }
     }
 
     private async Task WaitForResponse(CancellationToken cancellationToken)

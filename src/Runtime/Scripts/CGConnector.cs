@@ -115,33 +115,40 @@ public class CGConnector : MonoBehaviour, ISocketMessageHandler
             if (isSuccess)
             {
                 Debug.Log($"RECIEVED MESSAGE: {jsonMsg}");
-                dynamic root = JsonConvert.DeserializeObject(jsonMsg);
-
-                // 메시지가 JSON 형식에 맞는지 확인
-                if (root == null)
+                try
                 {
-                    // JSON 파싱 실패 시 처리
-                    Debug.LogError("Error in parsing: Root object is null");
-                }
-                else
-                {
-                    CGI.ShotEnvironment shotEnvironment = default(CGI.ShotEnvironment);
-                    shotEnvironment.windSpeedMs = root.SHOT_ENV.WindSpeed;
-                    shotEnvironment.windDirAngleDeg = root.SHOT_ENV.WindDirAngle;
-                    shotEnvironment.elevationM = root.SHOT_ENV.Elevation;
-                    shotEnvironment.ballSurface = root.SHOT_ENV.BallSurface;
-                    shotEnvironment.useTee = root.SHOT_ENV.UseTee;
-                    shotEnvironment.club = root.SHOT_ENV.Club;
-                    shotEnvironment.rightHanded = root.SHOT_ENV.RightHand;
-                    shotEnvironment.distanceToTarget = root.SHOT_ENV.DistanceToTarget;
+                    dynamic root = JsonConvert.DeserializeObject(jsonMsg);
 
-                    if (m_Handlers != null)
+                    // 메시지가 JSON 형식에 맞는지 확인
+                    if (root == null)
                     {
-                        for (int i = 0; i < m_Handlers.Count; i++)
+                        // JSON 파싱 실패 시 처리
+                        Debug.LogError("Error in parsing: Root object is null");
+                    }
+                    else
+                    {
+                        CGI.ShotEnvironment shotEnvironment = default(CGI.ShotEnvironment);
+                        shotEnvironment.windSpeedMs = root.SHOT_ENV.WindSpeed;
+                        shotEnvironment.windDirAngleDeg = root.SHOT_ENV.WindDirAngle;
+                        shotEnvironment.elevationM = root.SHOT_ENV.Elevation;
+                        shotEnvironment.ballSurface = root.SHOT_ENV.BallSurface;
+                        shotEnvironment.useTee = root.SHOT_ENV.UseTee;
+                        shotEnvironment.club = root.SHOT_ENV.Club;
+                        shotEnvironment.rightHanded = root.SHOT_ENV.RightHand;
+                        shotEnvironment.distanceToTarget = root.SHOT_ENV.DistanceToTarget;
+
+                        if (m_Handlers != null)
                         {
-                            m_Handlers[i].OnShotEnvironmentMessage(shotEnvironment);
+                            for (int i = 0; i < m_Handlers.Count; i++)
+                            {
+                                m_Handlers[i].OnShotEnvironmentMessage(shotEnvironment);
+                            }
                         }
                     }
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
                 }
             }
             else

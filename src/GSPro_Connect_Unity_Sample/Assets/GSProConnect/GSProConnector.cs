@@ -137,6 +137,9 @@ public class GSProConnector : MonoBehaviour, ISocketMessageHandler
                         }
                         break;
                 }
+
+                // The next response may be in the buffer already.
+                OnRecievedMessage(message, 0);
             }
         }
         catch (System.Exception e)

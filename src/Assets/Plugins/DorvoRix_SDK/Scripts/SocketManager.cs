@@ -63,10 +63,14 @@ namespace Velsalio.Services
                             var bytes = await m_Stream.ReadAsync(responseData, 0, responseData.Length);
                             if (bytes > 0)
                             {
-                                for (int i = 0; i < m_Handlers.Count; i++)
+                                for (int i = 0; m_Handlers != null && i < m_Handlers.Count; i++)
                                 {
                                     m_Handlers[i].OnRecievedMessage(responseData, bytes);
                                 }
+                            }
+                            else
+                            {
+                                Disconnect();
                             }
                             System.Threading.Thread.Sleep(100);
                         }
@@ -88,6 +92,7 @@ namespace Velsalio.Services
         {
             if (m_Client != null)
                 m_Client.Close();
+            m_Stream = null;
             m_IsConnected = false;
 
             if (m_Handlers != null)
@@ -133,7 +138,7 @@ namespace Velsalio.Services
 
         static IEnumerator HandleMessageQueue()
         {
-            while (true)
+            while (m_IsConnected)
             {
                 if (m_Queue.Count > 0)
                 {
