@@ -104,12 +104,14 @@ public class CreativeGolfTests : SceneTest
     [Fact]
     public void ShotsGoToCreativeGolfWithCountingIds()
     {
-        StartWithCreativeGolf(Current.Concat(new[] { "sleep 2500", Shot(0x37, 50.5f, 12.25f, -1.5f, 3000, 4.5f, 2900, -250), "wait 1187", Shot(0x37, 30, 10, 1, 2500, 0, 2500, 0) }).ToArray());
+        StartWithCreativeGolf(Current.Concat(new[] { "sleep 2500", Shot(0x37, 50.5f, 12.25f, -1.5f, 3000, 4.5f, 2900, -250), "wait 1187", Shot(0x37, 30, 10, 1, 2500, 0, 2500, 0), "wait 1187", Shot(0x06, 30, 10, 1, 2500, 0, 2500, 0) }).ToArray());
         ConnectMonitor();
-        Assert.True(Until(() => Received.Count(m => m["BALLDATA"] != null) == 2));
+        Assert.True(Until(() => Received.Count(m => m["BALLDATA"] != null) == 3));
         var shots = Received.Where(m => m["BALLDATA"] != null).Select(m => m["BALLDATA"]).ToList();
         Assert.Equal("{\"BallSpeedMs\":50.5,\"LaunchAngle\":12.25,\"AzimuthAngle\":-1.5,\"Backspin\":2900.0,\"Sidespin\":-250.0,\"Id\":1}", shots[0].ToString(Newtonsoft.Json.Formatting.None));
         Assert.Equal(2, (int)shots[1]["Id"]);
+        // Speed and spins that the device marks not valid are sent as missing.
+        Assert.Equal("{\"BallSpeedMs\":\"NaN\",\"LaunchAngle\":10.0,\"AzimuthAngle\":1.0,\"Backspin\":\"NaN\",\"Sidespin\":\"NaN\",\"Id\":3}", shots[2].ToString(Newtonsoft.Json.Formatting.None));
     }
 
     [Fact]

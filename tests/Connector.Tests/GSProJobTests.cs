@@ -60,7 +60,7 @@ public partial class GSProTests
     [Fact]
     public void ShotGoesToGSProThenClubDataIsAsked()
     {
-        StartWithGSPro(Current.Concat(new[] { "wait 1182", Shot(0x37, 50.5f, 12.25f, -1.5f, 3000, 4.5f, 2900, -250) }).ToArray());
+        StartWithGSPro(Current.Concat(new[] { "wait 1182", Shot(0x37, 50.5f, 12.25f, -1.5f, 3000, 4.5f, 2900, -250), "wait 1187", Shot(0x08, 30, 10, 1, 2500, 2, 2400, 300) }).ToArray());
         ConnectMonitorThenPlayer();
         Assert.True(Until(() => Wrote("1187") && gspro.Messages.Any(m => (int)m["ShotNumber"] == 3)));
         var shot = gspro.Messages.Last(m => (int)m["ShotNumber"] == 3);
@@ -68,6 +68,10 @@ public partial class GSProTests
         Assert.Equal(112.965, (double)ball["Speed"], 3);
         Assert.Equal(new[] { 12.25, -1.5, 3000, -4.5, 2900, 250 }, new[] { "VLA", "HLA", "TotalSpin", "SpinAxis", "BackSpin", "SideSpin" }.Select(n => (double)ball[n]));
         Assert.True(Option(shot, "ContainsBallData"));
+        // Values the device marks not valid are sent as 0.
+        Assert.True(Until(() => gspro.Messages.Any(m => (int)m["ShotNumber"] == 4)));
+        ball = gspro.Messages.Last(m => (int)m["ShotNumber"] == 4)["BallData"];
+        Assert.Equal(new double[] { 0, 10, 1, 0, 0, 0, 0 }, new[] { "Speed", "VLA", "HLA", "TotalSpin", "SpinAxis", "BackSpin", "SideSpin" }.Select(n => (double)ball[n]));
     }
 
     [Fact]

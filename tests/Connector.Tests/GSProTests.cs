@@ -37,6 +37,11 @@ public partial class GSProTests : SceneTest
         Do("click ScanButton");
         Assert.Equal("Start scan ...\nScanned DorvoRix-Home ...\nScanned DorvoRix-Omni ...\nStop scan ...\n", Text("LogText").Replace("Current spin mode : Calculation\n", ""));
         Assert.Equal("Scan", Text("ScanButtonText"));
+        // Connecting stops a running scan.
+        var connector = EnginePlayer.Find<Velsalio.Services.SQGConnector>("SQGConnector");
+        connector.StartScan();
+        connector.Connect("DorvoRix-Home");
+        Assert.False(connector.IsScanning);
     }
 
     [Fact]

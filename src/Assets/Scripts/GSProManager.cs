@@ -341,14 +341,14 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
 
         if (m_ShotData.BallData != null)
         {
-            m_ShotData.BallData.Speed = speed * k_ms2mph;
+            m_ShotData.BallData.Speed = isValidSpeed ? speed * k_ms2mph : 0f;
             m_ShotData.BallData.VLA = angle;
             m_ShotData.BallData.HLA = dir;
            
-            m_ShotData.BallData.TotalSpin = srate;
-            m_ShotData.BallData.SpinAxis = -1 * saxis;
-            m_ShotData.BallData.BackSpin = sback;
-            m_ShotData.BallData.SideSpin = -1 * sside;
+            m_ShotData.BallData.TotalSpin = isValidSpinRate ? srate : 0f;
+            m_ShotData.BallData.SpinAxis = isValidSpinAxis ? -1 * saxis : 0f;
+            m_ShotData.BallData.BackSpin = isValidBackSpin ? sback : 0f;
+            m_ShotData.BallData.SideSpin = isValidSideSpin ? -1 * sside : 0f;
         }
 
         if (m_ShotData.ShotDataOptions != null)
@@ -538,6 +538,7 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
         else
         {
             m_ScanResults.Clear();
+            dropdown.options.Clear();
 
             m_SQGConnector.StartScan();
             logger.UpdateConsoleLog("Start scan ...");
@@ -718,7 +719,7 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
         m_IsSwingStickDRIR = isSwingStickDRIR;
 
         // 장타 Club 이외 변경
-        if (m_ClubSel != 0x07 && m_ClubSel != 0x03)
+        if (m_ClubSel >= 0 && m_ClubSel != 0x07 && m_ClubSel != 0x03)
         {
             if (isSwingStickDRIR && m_ClubSel > 0x03)
             {

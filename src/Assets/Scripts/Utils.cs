@@ -101,7 +101,7 @@ namespace Velsalio.Services
         public delegate void NotificationHandler(
             [MarshalAs(UnmanagedType.LPWStr)] string uuid,
             int uuidLength,
-            [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] value,
+            [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 3)] byte[] value,
             int valueLength
         );
         public delegate void DownloadProgressHandler(int state, int total, int current);
@@ -226,7 +226,7 @@ namespace CGI_CSharpClient
                 output = float.NaN;
                 return true;
             }
-            return float.TryParse(input, out output);
+            return float.TryParse(input, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out output);
         }
 
         public static (string, List<TrajectoryPoint>) ReadPointsFromCSVFile(string file)

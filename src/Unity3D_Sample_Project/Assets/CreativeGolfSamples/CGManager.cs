@@ -118,6 +118,7 @@ public class CGManager : MonoBehaviour, ICGMessageHandler, IDorvoRixBLEMessageHa
         else
         {
             _scanResults.Clear();
+            _dropdown.options.Clear();
 
             _SQGConnector.StartScan();
             _logger.UpdateConsoleLog("Start scan ...");
@@ -418,11 +419,11 @@ public class CGManager : MonoBehaviour, ICGMessageHandler, IDorvoRixBLEMessageHa
         {
             isPutt = _clubSel == 7,
             shotId = _nextShotId++,
-            ballSpeedMs = speed,
+            ballSpeedMs = isValidSpeed ? speed : float.NaN,
             launchAngleDeg = angle,
             azimuthAngleDeg = dir,
-            backspinRpm = sback,
-            sidespinRpm = sside
+            backspinRpm = isValidBackSpin ? sback : float.NaN,
+            sidespinRpm = isValidSideSpin ? sside : float.NaN
         };
 
         CGI.ClubData? clubData = default;

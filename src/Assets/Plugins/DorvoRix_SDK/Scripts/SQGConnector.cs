@@ -200,6 +200,7 @@ namespace Velsalio.Services
                 try
                 {
                     DorvoRixBluetooth._stopScan();
+                    m_bIsScanning = false;
                 }
                 catch (Exception exc)
                 {
@@ -380,6 +381,8 @@ namespace Velsalio.Services
                 case (int)ConnectionStatus.DISCONNECTED:
                     m_bIsConnected = false;
                     StopAllCoroutines();
+                    m_DetectCheckCoroutine = null;
+                    m_Queue.Clear();
                     if (m_FirmwareVersion != null)
                         m_FirmwareVersion.Reset();
 
