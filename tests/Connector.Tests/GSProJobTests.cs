@@ -446,6 +446,11 @@ public partial class GSProTests
         Do("click ClearLogButton");
         Assert.Equal("", Text("LogText"));
 
+        EnginePlayer.Dpi = 0;
+        Wait(0.2);
+        var resized = Regex.Matches(Log, "Screen.SetResolution").Count;
+        Wait(0.3);
+        Assert.Equal(resized, Regex.Matches(Log, "Screen.SetResolution").Count);
         EnginePlayer.Dpi = 144;
         Wait(0.2);
         EnginePlayer.Dpi = 96;

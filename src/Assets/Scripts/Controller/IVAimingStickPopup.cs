@@ -106,6 +106,8 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
     private IEnumerator SendDetectSignal()
     {
         yield return new WaitForSeconds(1f);
+        if (!_DRANOFENConnector)
+            yield break;
         _DRANOFENConnector.SetClub(_right ? (int)ClubHanded.RIGHTHAND : (int)ClubHanded.LEFTHAND, (int)ClubSelect.PT, 1);
         yield return new WaitForSeconds(1f);
         _DRANOFENConnector.Detect((int)DetectSel.DETECT_SENSOR);
@@ -113,7 +115,10 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
 
     private void OnDestroy()
     {
-        _DRANOFENConnector.RemoveHandler(this);
+        if (_DRANOFENConnector)
+        {
+            _DRANOFENConnector.RemoveHandler(this);
+        }
     }
 
     void OnClickOkButton()
@@ -213,7 +218,8 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
     {
         int newAngle = System.Convert.ToInt32(angle * 100);
         Debug.Log($"[SendAimingDataToSensor] confirm:{confirm}, Angle:{angle}, NewAngle:{newAngle}");
-        _DRANOFENConnector.SetStick(confirm, newAngle);
+        if (_DRANOFENConnector)
+            _DRANOFENConnector.SetStick(confirm, newAngle);
     }
 
     public void Close(bool result)

@@ -23,10 +23,10 @@ public class ResolutionScaler : SingletonMonoBehaviour<ResolutionScaler>
     {
         _dpi = Screen.dpi;
         Debug.Log($"Screen DPI: {_dpi}");
-        if (_dpi == 0) _dpi = 96; // Fallback to a default DPI value
+        float dpi = _dpi == 0 ? 96 : _dpi; // Fallback to a default DPI value
 
         // Calculate the scale factor based on the current DPI
-        float scaleFactor = _dpi / 96f; // Assuming 96 DPI is a common baseline
+        float scaleFactor = dpi / 96f; // Assuming 96 DPI is a common baseline
         int baseWidth = _width;
         int baseHeight = _height;
 

@@ -80,9 +80,16 @@ public class SpinModeSetter : MonoBehaviour
                     Debug.LogError("Get spin mode image path error: " + webRequest.error);
                     break;
                 case UnityWebRequest.Result.Success:
-                    var json = JObject.Parse(webRequest.downloadHandler.text);
-                    if (json["image_resources"] != null && json["image_resources"]["spin_measure_advanced_GSPRO"] != null)
-                        _advancedImageURL = json["image_resources"]["spin_measure_advanced_GSPRO"].ToString();
+                    try
+                    {
+                        var json = JObject.Parse(webRequest.downloadHandler.text);
+                        if (json["image_resources"] != null && json["image_resources"]["spin_measure_advanced_GSPRO"] != null)
+                            _advancedImageURL = json["image_resources"]["spin_measure_advanced_GSPRO"].ToString();
+                    }
+                    catch (System.Exception e)
+                    {
+                        Debug.LogError("Get spin mode image path error: " + e.Message);
+                    }
                     break;
             }
         }

@@ -40,6 +40,7 @@ namespace Velsalio.Services
                 switch (webRequest.result)
                 {
                     case UnityWebRequest.Result.Success:
+                        try
                         {
                             JObject json = JObject.Parse(webRequest.downloadHandler.text);
 
@@ -47,6 +48,10 @@ namespace Velsalio.Services
                                 serverVersion = json["CGConnectorVersion"].ToString();
                             if (json["CGConnectorInstallerURL"] != null)
                                 _installerURL = json["CGConnectorInstallerURL"].ToString();
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogError($"Get server version error: {e.Message}");
                         }
                         break;
 
