@@ -161,7 +161,7 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
         };
         m_ShotData.ShotNumber = m_ShotNumber;
 
-        m_ShotData.BallData = new GSPro.BalllData();
+        m_ShotData.BallData = new GSPro.BallData();
         m_ShotData.ClubData = new GSPro.ClubData();
         m_ShotData.ShotDataOptions = new GSPro.ShotDataOptions();
 
@@ -337,7 +337,7 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
         bool isValidSpeed, bool isValidSpinRate, bool isValidSpinAxis, bool isValidBackSpin, bool isValidSideSpin)
     {
         m_ShotData.ShotNumber = ++m_ShotNumber;
-        m_ShotData.BallData = new GSPro.BalllData();
+        m_ShotData.BallData = new GSPro.BallData();
 
         if (m_ShotData.BallData != null)
         {

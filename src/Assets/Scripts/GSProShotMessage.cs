@@ -11,7 +11,7 @@ public class GSProShotMessage : IGSProMessageHandler
 
     private CancellationTokenSource m_CanlleationToken = new CancellationTokenSource();
 
-    public GSProShotMessage(GSProConnector connector, GSPro.BalllData ballData, int shotNumber)
+    public GSProShotMessage(GSProConnector connector, GSPro.BallData ballData, int shotNumber)
     {
         m_GSProConnector = connector;
         m_GSProConnector.AddHandler(this);

@@ -7,12 +7,12 @@ namespace GSPro
         public string Units { get; set; }
         public int ShotNumber { get; set; }
         public string APIversion { get; set; }
-        public BalllData BallData { get; set; }
+        public BallData BallData { get; set; }
         public ClubData ClubData { get; set; }
         public ShotDataOptions ShotDataOptions { get; set; }
     }
 
-    public class BalllData
+    public class BallData
     {
         public float Speed { get; set; }
         public float SpinAxis { get; set; }

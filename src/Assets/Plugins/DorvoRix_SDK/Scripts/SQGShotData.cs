@@ -1,4 +1,4 @@
-using BallData = GSPro.BalllData;
+using BallData = GSPro.BallData;
 
 namespace Velsalio
 {
