@@ -9,7 +9,7 @@ public class GSProShotMessage : IGSProMessageHandler
     private GSPro.ShotData m_ShotData;
     private GSProConnector m_GSProConnector;
 
-    private CancellationTokenSource m_CanlleationToken = new CancellationTokenSource();
+    private CancellationTokenSource m_CancellationTokenSource = new CancellationTokenSource();
 
     public GSProShotMessage(GSProConnector connector, GSPro.BallData ballData, int shotNumber)
     {
@@ -48,7 +48,7 @@ public class GSProShotMessage : IGSProMessageHandler
         if (code == 200)
         {
             m_GSProConnector.RemoveHandler(this);
-            m_CanlleationToken.Cancel();
+            m_CancellationTokenSource.Cancel();
         }
     }
 
@@ -59,9 +59,9 @@ public class GSProShotMessage : IGSProMessageHandler
     public void OnTCPCOnnectionStateChanged(bool isConnected)
     {
         // Sending stopped while disconnected; it goes on once connected again.
-        if (isConnected && m_CanlleationToken.IsCancellationRequested)
+        if (isConnected && m_CancellationTokenSource.IsCancellationRequested)
         {
-            m_CanlleationToken = new CancellationTokenSource();
+            m_CancellationTokenSource = new CancellationTokenSource();
             Send();
         }
     }
@@ -71,11 +71,11 @@ public class GSProShotMessage : IGSProMessageHandler
         if(m_GSProConnector != null && m_GSProConnector.IsConnected)
         {
             m_GSProConnector.SendMessage(m_ShotData);
-            WaitForResponse(m_CanlleationToken.Token);
+            WaitForResponse(m_CancellationTokenSource.Token);
         }
         else
         {
-            m_CanlleationToken.Cancel();
+            m_CancellationTokenSource.Cancel();
         }
     }
 
