@@ -60,16 +60,16 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
 
     bool _right;
     float _angle = 0;
-    private SQGConnector _DRANOFENConnector;
+    private SQGConnector _SQGConnector;
 
     Action _callback;
 
     private void Awake()
     {
-        _DRANOFENConnector = FindFirstObjectByType<SQGConnector>();
-        if (_DRANOFENConnector)
+        _SQGConnector = FindFirstObjectByType<SQGConnector>();
+        if (_SQGConnector)
         {
-            _DRANOFENConnector.AddHandler(this);
+            _SQGConnector.AddHandler(this);
         }
         Cancel.GetComponent<Button>().onClick.AddListener(OnClickCancelButton);
         Ok.GetComponent<Button>().onClick.AddListener(OnClickOkButton);
@@ -106,18 +106,18 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
     private IEnumerator SendDetectSignal()
     {
         yield return new WaitForSeconds(1f);
-        if (!_DRANOFENConnector)
+        if (!_SQGConnector)
             yield break;
-        _DRANOFENConnector.SetClub(_right ? (int)ClubHanded.RIGHTHAND : (int)ClubHanded.LEFTHAND, (int)ClubSelect.PT, 1);
+        _SQGConnector.SetClub(_right ? (int)ClubHanded.RIGHTHAND : (int)ClubHanded.LEFTHAND, (int)ClubSelect.PT, 1);
         yield return new WaitForSeconds(1f);
-        _DRANOFENConnector.Detect((int)DetectSel.DETECT_SENSOR);
+        _SQGConnector.Detect((int)DetectSel.DETECT_SENSOR);
     }
 
     private void OnDestroy()
     {
-        if (_DRANOFENConnector)
+        if (_SQGConnector)
         {
-            _DRANOFENConnector.RemoveHandler(this);
+            _SQGConnector.RemoveHandler(this);
         }
     }
 
@@ -218,8 +218,8 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
     {
         int newAngle = System.Convert.ToInt32(angle * 100);
         Debug.Log($"[SendAimingDataToSensor] confirm:{confirm}, Angle:{angle}, NewAngle:{newAngle}");
-        if (_DRANOFENConnector)
-            _DRANOFENConnector.SetStick(confirm, newAngle);
+        if (_SQGConnector)
+            _SQGConnector.SetStick(confirm, newAngle);
     }
 
     public void Close(bool result)

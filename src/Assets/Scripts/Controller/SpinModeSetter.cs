@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class SpinModeSetter : MonoBehaviour
 {
     [SerializeField]
-    private SQGConnector _DRANOFENConnector;
+    private SQGConnector _SQGConnector;
     [SerializeField]
     private LogConsole _logger;
     [SerializeField]
@@ -34,7 +34,7 @@ public class SpinModeSetter : MonoBehaviour
             {
                 _logger.UpdateConsoleLog("Current spin mode : Calculation");
                 SetStandardImage();
-                _DRANOFENConnector.SetSpinMode((int)SpinMode.STANDARD);
+                _SQGConnector.SetSpinMode((int)SpinMode.STANDARD);
             }
         });
 
@@ -42,9 +42,9 @@ public class SpinModeSetter : MonoBehaviour
         {
             if (value)
             {
-                if (_DRANOFENConnector.IsConnected)
+                if (_SQGConnector.IsConnected)
                 {
-                    if (_DRANOFENConnector.FirmwareVersion == null || !_DRANOFENConnector.FirmwareVersion.UseSpinMode)
+                    if (_SQGConnector.FirmwareVersion == null || !_SQGConnector.FirmwareVersion.UseSpinMode)
                     {
                         _logger.UpdateConsoleLog("You need to update device's OS for using Measurement mode.");
                     }
@@ -58,7 +58,7 @@ public class SpinModeSetter : MonoBehaviour
                     _logger.UpdateConsoleLog("Current spin mode : Measurement");
                 }
                 SetAdvancedImage();
-                _DRANOFENConnector.SetSpinMode((int)SpinMode.ADVANCED);
+                _SQGConnector.SetSpinMode((int)SpinMode.ADVANCED);
             }
         });
     }

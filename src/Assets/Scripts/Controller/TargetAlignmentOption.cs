@@ -6,7 +6,7 @@ using UnityEngine.UI;
 public class TargetAlignmentOption : MonoBehaviour
 {
     [SerializeField]
-    SQGConnector _DRANOFENConnector;
+    SQGConnector _SQGConnector;
     [SerializeField]
     GSProManager _GSProManager;
     [Space]
@@ -27,7 +27,7 @@ public class TargetAlignmentOption : MonoBehaviour
 
     private void OnButtonClick()
     {
-        if (!_DRANOFENConnector.IsConnected)
+        if (!_SQGConnector.IsConnected)
         {
             _targetAlignmnetText.text = "No connected device.";
             _targetAlignmnetText.color = Color.red;
