@@ -11,31 +11,31 @@ using UnityEngine.UI;
 
 public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMessageHandler, ISwingStickOptionSetter
 {
-    [HeaderAttribute("Scan Button")]
+    [Header("Scan Button")]
     [SerializeField]
     private Button scanButton;
     [SerializeField]
     private TMP_Text scanButtonText;
 
-    [SpaceAttribute]
-    [HeaderAttribute("Bluetooth List Dropdown")]
+    [Space]
+    [Header("Bluetooth List Dropdown")]
     [SerializeField]
     private TMP_Dropdown dropdown;
 
-    [SpaceAttribute]
-    [HeaderAttribute("Bluetooth Connect Button")]
+    [Space]
+    [Header("Bluetooth Connect Button")]
     [SerializeField]
     private Button bleConnectButton;
     [SerializeField]
     private TMP_Text bleConnectButtonText;
 
-    [SpaceAttribute]
-    [HeaderAttribute("Bluetooth Connection State Circle")]
+    [Space]
+    [Header("Bluetooth Connection State Circle")]
     [SerializeField]
     private Image bleCircle;
 
-    [SpaceAttribute]
-    [HeaderAttribute("SQG Device Info")]
+    [Space]
+    [Header("SQG Device Info")]
     [SerializeField]
     private TMP_Text batteryText;
     [SerializeField]
@@ -51,31 +51,31 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
     [SerializeField]
     private Button detectButton;
 
-    [SpaceAttribute]
-    [HeaderAttribute("GSPro Connect Button")]
+    [Space]
+    [Header("GSPro Connect Button")]
     [SerializeField]
     private Button gsproConnectButton;
     [SerializeField]
     private TMP_Text gsproConnectButtonText;
 
-    [SpaceAttribute]
-    [HeaderAttribute("GSPro Connection State Circle")]
+    [Space]
+    [Header("GSPro Connection State Circle")]
     [SerializeField]
     private Image gsproCircle;
 
-    [SpaceAttribute]
-    [HeaderAttribute("Console log")]
+    [Space]
+    [Header("Console log")]
     [SerializeField]
     private LogConsole logger;
 
-    [SpaceAttribute]
+    [Space]
     [SerializeField]
     private GSProConnector m_GSProConnector;
     [SerializeField]
     private SQGConnector m_SQGConnector;
 
-    [SpaceAttribute]
-    [HeaderAttribute("Audio")]
+    [Space]
+    [Header("Audio")]
     [SerializeField]
     private AudioPlayer audioPlayer;
 
