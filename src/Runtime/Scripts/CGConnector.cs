@@ -101,16 +101,12 @@ public class CGConnector : MonoBehaviour, ISocketMessageHandler
     {
         _messageCache.Append(Encoding.UTF8.GetString(message, 0, length));
 
-        var result = Utils.SplitToCompletedLines(_messageCache.ToString());
-        var messages = result.Item1;
-        var incompleteMessage = result.Item2;
+        var (messages, incompleteMessage) = Utils.SplitToCompletedLines(_messageCache.ToString());
 
         for (int messageIndex = 0; messageIndex < messages.Length; messageIndex++)
         {
             var recievedMsg = messages[messageIndex];
-            var decoded = Utils.DecodeText(recievedMsg);
-            var isSuccess = decoded.Item1;
-            var jsonMsg = decoded.Item2;
+            var (isSuccess, jsonMsg) = Utils.DecodeText(recievedMsg);
 
             if (isSuccess)
             {
