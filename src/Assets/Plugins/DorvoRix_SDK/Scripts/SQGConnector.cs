@@ -98,7 +98,7 @@ namespace Velsalio.Services
                 if (m_Queue.Count > 0)
                 {
                     var data = m_Queue.Dequeue();
-                    _tx_cmd[0] = (byte)0x11;
+                    _tx_cmd[0] = 0x11;
                     Array.Copy(data, 0, _tx_cmd, 1, data.Length);
                     try
                     {
@@ -232,7 +232,7 @@ namespace Velsalio.Services
 
         public void Detect(int mode)
         {
-            _cmd_msg_detect[0] = (byte)(0x80 + 0x01);
+            _cmd_msg_detect[0] = 0x80 + 0x01;
             _cmd_msg_detect[1] = (byte)(_tx_id++ & 0xFF);
             _cmd_msg_detect[2] = (byte)mode;
 
@@ -252,7 +252,7 @@ namespace Velsalio.Services
 
         public void SetStick(int confirm, int angle)
         {
-            _cmd_msg_stick[0] = (byte)(0x80 + 0x05);
+            _cmd_msg_stick[0] = 0x80 + 0x05;
             _cmd_msg_stick[1] = (byte)(_tx_id++ & 0xFF);
             _cmd_msg_stick[2] = (byte)confirm;
             _cmd_msg_stick[3] = (byte)(angle & 0xFF);
@@ -264,7 +264,7 @@ namespace Velsalio.Services
 
         public void GetOSVersion()
         {
-            _cmd_msg_osversion[0] = (byte)(0x80 + 0x12);
+            _cmd_msg_osversion[0] = 0x80 + 0x12;
             _cmd_msg_osversion[1] = (byte)(_tx_id++ & 0xFF);
             SendCommand(_cmd_msg_osversion);
         }
@@ -272,8 +272,8 @@ namespace Velsalio.Services
         public int Read(string uuid, out byte[] data)
         {
             data = null;
-            int length = 0, ret = 0;
-            ret = DorvoRixBluetooth._read(uuid, uuid.Length, ref data, ref length);
+            int length = 0;
+            int ret = DorvoRixBluetooth._read(uuid, uuid.Length, ref data, ref length);
 
             if (ret > 0)
             {
@@ -287,9 +287,7 @@ namespace Velsalio.Services
 
         public string GetDeviceUuid()
         {
-            int length;
-            byte[] value;
-            length = Read("86602001-6b7e-439a-bdd1-489a3213e9bb", out value);
+            int length = Read("86602001-6b7e-439a-bdd1-489a3213e9bb", out byte[] value);
             if (length > 0)
             {
                 byte[] buffer = new byte[length];
@@ -301,7 +299,7 @@ namespace Velsalio.Services
         
         public void SetClub(int handed, int club_sel, int club_num)
         {
-            _cmd_msg_club[0] = (byte)(0x80 + 0x02);
+            _cmd_msg_club[0] = 0x80 + 0x02;
             _cmd_msg_club[1] = (byte)(_tx_id++ & 0xFF);
             _cmd_msg_club[2] = (byte)club_num;
             _cmd_msg_club[3] = (byte)club_sel;
@@ -328,7 +326,7 @@ namespace Velsalio.Services
 
         void GetClubData()
         {
-            _cmd_msg_getclub[0] = (byte)(0x80 + 0x07);
+            _cmd_msg_getclub[0] = 0x80 + 0x07;
             _cmd_msg_getclub[1] = (byte)(_tx_id++ & 0xFF);
             SendCommand(_cmd_msg_getclub);
         }
@@ -372,8 +370,7 @@ namespace Velsalio.Services
                             m_Handlers[i].OnBluetoothConnected();
                         }
                     }
-                    Task t = new Task(() => DorvoRixBluetooth._discoverServices());
-                    t.Start();
+                    new Task(() => DorvoRixBluetooth._discoverServices()).Start();
                     StartCoroutine(HandleMessageQueue());
 
                     StartCoroutine(GetFirmwareVersionCoroutine());
@@ -417,10 +414,10 @@ namespace Velsalio.Services
                     byte[] message = new byte[data.Length - 1];
                     Buffer.BlockCopy(data, 1, message, 0, data.Length - 1);
                     byte score, flags;
-                    switch ((byte)data[0])
+                    switch (data[0])
                     {
-                        case (byte)0x91:    // Battery
-                            score = 0; flags = 0;
+                        case 0x91:    // Battery
+                            flags = 0;
                             score = message[0];
                             if (message.Length >= 2)
                             {
@@ -436,15 +433,13 @@ namespace Velsalio.Services
                                 }
                             }
                             break;
-                        case (byte)0x11:
+                        case 0x11:
                             switch (message[0])
                             {
                                 case 0x01:    // Ready Data
-                                    int state;
-                                    int bfind;
-                                    float x, y, z;
-                                    state = 0; bfind = 0;
-                                    x = 0; y = 0; z = 0;
+                                    int state = 0;
+                                    int bfind = 0;
+                                    float x = 0, y = 0, z = 0;
                                     if (message[2] != 100)
                                     {
                                         state = message[2];
@@ -513,14 +508,11 @@ namespace Velsalio.Services
                                     }
                                     break;
                                 case 0x04:    // Stick data
-                                    int status1;
-                                    float angle;
-                                    float fx, fy, fz;
-                                    status1 = message[2];
-                                    angle = BitConverter.ToInt32(message, 4) / 100.0f;
-                                    fx = BitConverter.ToInt32(message, 8) / 100.0f;
-                                    fy = BitConverter.ToInt32(message, 12) / 100.0f;
-                                    fz = BitConverter.ToInt32(message, 16) / 100.0f;
+                                    int status1 = message[2];
+                                    float angle = BitConverter.ToInt32(message, 4) / 100.0f;
+                                    float fx = BitConverter.ToInt32(message, 8) / 100.0f;
+                                    float fy = BitConverter.ToInt32(message, 12) / 100.0f;
+                                    float fz = BitConverter.ToInt32(message, 16) / 100.0f;
                                     UnityEngine.Debug.Log(string.Format("Get Stick data:: status:{0}, angle:{1},  x:{2}, y:{3}, z:{4}", status1, angle, fx, fy, fz));
                                     if (m_Handlers == null)
                                         break;
@@ -570,11 +562,10 @@ namespace Velsalio.Services
                                     break;
                                 case 0x10:
                                     // version os = integer;
-                                    int major, minor;
-                                    major = (int)message[2];
-                                    minor = (int)message[3];
-                                    string OSVersion = string.Format("{0}.{1}", major, minor);
-                                    m_FirmwareVersion.SetOSVersion(OSVersion);
+                                    int major = message[2];
+                                    int minor = message[3];
+                                    string osVersion = string.Format("{0}.{1}", major, minor);
+                                    m_FirmwareVersion.SetOSVersion(osVersion);
                                     break;
                             }
                             break;
@@ -680,8 +671,7 @@ namespace Velsalio.Services
 
         private byte[] HexStringToByteArray(string s)
         {
-            return System.Linq.Enumerable.Range(0, s.Length).Where(x => x % 2 == 0).Select(x => Convert.ToByte(s.Substring(x, 2), 16)).ToArray();
-
+            return Enumerable.Range(0, s.Length).Where(x => x % 2 == 0).Select(x => Convert.ToByte(s.Substring(x, 2), 16)).ToArray();
         }
 
         IEnumerator GetFirmwareVersionCoroutine()
@@ -728,7 +718,7 @@ namespace Velsalio.Services
             {
                 try
                 {
-                    _cmd_msg_status[0] = (byte)(0x80 + 0x03);
+                    _cmd_msg_status[0] = 0x80 + 0x03;
                     _cmd_msg_status[1] = (byte)(_tx_id++ & 0xFF);
                     SendCommand(_cmd_msg_status);
                 }
