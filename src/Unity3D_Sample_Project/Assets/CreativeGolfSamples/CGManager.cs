@@ -385,7 +385,7 @@ public class CGManager : MonoBehaviour, ICGMessageHandler, IDorvoRixBLEMessageHa
         }
         
         // The ball is present and ready to be hit
-        shouldEnableBall = state == 1 ? true : false;
+        shouldEnableBall = state == 1;
 
         if (state == 0)
         {
