@@ -167,8 +167,6 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
         AngleText.text = GetAngleText(angle);
 
         var pointLineTransform = PointLine.transform;
-        var lsensorTransform = LSensor.transform;
-        var rsensorTransform = RSensor.transform;
         var centerLineTransform = CenterLine.transform;
 
         Vector3 pos;
@@ -181,7 +179,7 @@ public class IVAimingStickPopup : MonoBehaviour, IDorvoRixBLEMessageHandler
 
         pos = centerLineTransform.localPosition;
 
-        pointLineTransform.localPosition = pos; ;
+        pointLineTransform.localPosition = pos;
         pointLineTransform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, -angle));
     }
 
