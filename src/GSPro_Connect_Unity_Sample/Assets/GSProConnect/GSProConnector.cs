@@ -148,9 +148,9 @@ public class GSProConnector : MonoBehaviour, ISocketMessageHandler
         }
     }
 
-    private string GetJsonResponse(StringBuilder m_buffer)
+    private string GetJsonResponse(StringBuilder buffer)
     {
-        string bufferString = m_buffer.ToString();
+        string bufferString = buffer.ToString();
 
         //Check if whole Json is there
         int leftBrace = bufferString.IndexOf('{');
@@ -180,7 +180,7 @@ public class GSProConnector : MonoBehaviour, ISocketMessageHandler
         if (rightBrace == -1) return string.Empty;
 
         string result = bufferString.Substring(leftBrace, (rightBrace - leftBrace + 1));
-        m_buffer.Remove(leftBrace, (rightBrace - leftBrace + 1));
+        buffer.Remove(leftBrace, (rightBrace - leftBrace + 1));
 
         Debug.Log(result);
 
