@@ -65,8 +65,7 @@ public class SpinModeSetter : MonoBehaviour
 
     private IEnumerator Start()
     {
-        var configPath = _configURL;
-        using (UnityWebRequest webRequest = UnityWebRequest.Get(configPath))
+        using (UnityWebRequest webRequest = UnityWebRequest.Get(_configURL))
         {
             yield return webRequest.SendWebRequest();
 

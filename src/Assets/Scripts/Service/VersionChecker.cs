@@ -31,9 +31,8 @@ namespace Velsalio.Services
         {
             string clientVersion = GetClientVersion();
             string serverVersion = string.Empty;
-            string url = _configURL;
 
-            using (UnityWebRequest webRequest = UnityWebRequest.Get(url))
+            using (UnityWebRequest webRequest = UnityWebRequest.Get(_configURL))
             {
                 yield return webRequest.SendWebRequest();
 
