@@ -44,6 +44,6 @@ public class ResolutionScaler : SingletonMonoBehaviour<ResolutionScaler>
     {
         _width = width;
         _height = height;
-        SingletonMonoBehaviour<ResolutionScaler>.Instance.AdjustResolution();
+        Instance.AdjustResolution();
     }
 }
