@@ -411,7 +411,7 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
     {
         Debug.Log(string.Format("OnPlayerInfoMessage:: {0}, {1}, {2}, {3}", player.Handed, player.Club, player.DistanceToTarget, player.Surface));
 
-        int handed = player.Handed == "LH" ? 1 : 0; // right = 0, left = 1;
+        int handed = player.Handed == "LH" ? (int)ClubHanded.LEFTHAND : (int)ClubHanded.RIGHTHAND;
         if (player.Club == null || player.DistanceToTarget == 0)
         {
             return;

@@ -450,7 +450,7 @@ public class CGManager : MonoBehaviour, ICGMessageHandler, IDorvoRixBLEMessageHa
 
     public void OnShotEnvironmentMessage(CGI.ShotEnvironment environment)
     {
-        _handedness = environment.rightHanded ? 0x00 : 0x01;
+        _handedness = environment.rightHanded ? (int)ClubHanded.RIGHTHAND : (int)ClubHanded.LEFTHAND;
 
         if (environment.club == 1)
         {
