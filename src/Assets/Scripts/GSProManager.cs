@@ -338,18 +338,14 @@ public class GSProManager : MonoBehaviour, IGSProMessageHandler, IDorvoRixBLEMes
     {
         m_ShotData.ShotNumber = ++m_ShotNumber;
         m_ShotData.BallData = new GSPro.BallData();
+        m_ShotData.BallData.Speed = isValidSpeed ? speed * k_ms2mph : 0f;
+        m_ShotData.BallData.VLA = angle;
+        m_ShotData.BallData.HLA = dir;
 
-        if (m_ShotData.BallData != null)
-        {
-            m_ShotData.BallData.Speed = isValidSpeed ? speed * k_ms2mph : 0f;
-            m_ShotData.BallData.VLA = angle;
-            m_ShotData.BallData.HLA = dir;
-           
-            m_ShotData.BallData.TotalSpin = isValidSpinRate ? srate : 0f;
-            m_ShotData.BallData.SpinAxis = isValidSpinAxis ? -1 * saxis : 0f;
-            m_ShotData.BallData.BackSpin = isValidBackSpin ? sback : 0f;
-            m_ShotData.BallData.SideSpin = isValidSideSpin ? -1 * sside : 0f;
-        }
+        m_ShotData.BallData.TotalSpin = isValidSpinRate ? srate : 0f;
+        m_ShotData.BallData.SpinAxis = isValidSpinAxis ? -1 * saxis : 0f;
+        m_ShotData.BallData.BackSpin = isValidBackSpin ? sback : 0f;
+        m_ShotData.BallData.SideSpin = isValidSideSpin ? -1 * sside : 0f;
 
         if (m_ShotData.ShotDataOptions != null)
         {
